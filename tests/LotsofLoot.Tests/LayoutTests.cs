@@ -17,6 +17,7 @@ public class LayoutTests : EditorContext
         var active = Assert.Single(page.FindAll(".lotsofloot-nav-active"));
         Assert.Contains("Settings", active.TextContent);
         Assert.DoesNotContain("Lots of Loot Redux", page.Find(".lotsofloot-content").TextContent);
+        Assert.DoesNotContain("Lots of Loot Redux", Render<Presets>().Markup);
 
         page.Find(".lotsofloot-nav .mud-menu button").Click();
         Popovers.WaitForAssertion(() => Assert.Equal(

@@ -50,6 +50,22 @@ public class PendingChangesTests : EditorContext
     }
 
     [Fact]
+    public void LowRollAdjustmentShowsWhileReducingLowRollsAndTracksItsEdits()
+    {
+        var page = Render<General>();
+        Assert.DoesNotContain("Low roll adjustment", page.Markup);
+
+        page.FindAll(".lotsofloot-option-boolean")
+            .Single(option => option.TextContent.Contains("Reduce low loose loot rolls"))
+            .QuerySelector("input")!.Change(true);
+        page.Find(".lotsofloot-option-number input").Change("0.3");
+
+        Assert.Equal(0.3, ConfigService.EditablePresetHolder.presetConfig.General.ReduceLowLooseLootRollsAmount);
+        Assert.Equal(["General.ReduceLowLooseLootRolls", "General.ReduceLowLooseLootRollsAmount"],
+            ConfigService.EditablePresetHolder.GetPendingChanges().Select(change => change.Key).Order());
+    }
+
+    [Fact]
     public void ReloadDiscardsTheEditsFromTheFile()
     {
         var page = Render<General>();
