@@ -70,7 +70,8 @@ public partial class ReleaseNotes : ComponentBase
             if (segment is null) continue;
             if (match.Index > position) segments.Add(new(Clean(line[position..match.Index])));
             segments.Add(segment);
-            position = match.Index + match.Length;
+            // A bare URL ends where its trimmed href ends, so the punctuation after it stays as text.
+            position = match.Index + (match.Groups["url"].Success ? segment.Href!.Length : match.Length);
         }
         if (position < line.Length) segments.Add(new(Clean(line[position..])));
         return segments;

@@ -178,7 +178,7 @@ public class DashboardTests : EditorContext
             """));
 
         Assert.Equal("Title", notes.Find(".lotsofloot-release-heading").TextContent);
-        Assert.Equal(2, notes.FindAll(".lotsofloot-release-list li").Count);
+        Assert.Equal(["one docs", "see #42."], notes.FindAll(".lotsofloot-release-list li").Select(item => item.TextContent));
         Assert.Equal(
             [("docs", "https://example.com/docs"), ("#42", "https://github.com/owner/repo/pull/42"), ("@someone", "https://github.com/someone")],
             notes.FindAll("a").Select(link => (link.TextContent, link.GetAttribute("href"))));

@@ -16,7 +16,7 @@ public class ItemNamesTests : EditorContext
         editor.FindComponents<MudAutocomplete<string>>().Single(autocomplete => autocomplete.Instance.Placeholder == placeholder);
 
     private static async Task<List<string>> Search(IRenderedComponent<MudAutocomplete<string>> autocomplete, string text) =>
-        (await autocomplete.InvokeAsync(() => autocomplete.Instance.SearchFunc!(text, CancellationToken.None)))!.ToList();
+        (await autocomplete.InvokeAsync(() => autocomplete.Instance.SearchFunc!(text, CancellationToken.None)!))!.ToList();
 
     private static Task Pick(IRenderedComponent<MudAutocomplete<string>> autocomplete, string value) =>
         autocomplete.InvokeAsync(() => autocomplete.Instance.ValueChanged.InvokeAsync(value));
