@@ -23,9 +23,9 @@ public class ConfigService
     {
         this.logger = logger;
         this.modFolder = modFolder ?? Path.GetDirectoryName(typeof(ConfigService).Assembly.Location)!;
-        LotsofLootConfig = JsonSerializer.Deserialize<LotsofLootConfig>(File.ReadAllText(ConfigPath), JsonOptions)!;
+        LotsofLootConfig = ReadJson<LotsofLootConfig>(ConfigPath);
         CurrentlyLoadedPreset = LotsofLootConfig.PresetName;
-        LotsofLootPresetConfig = JsonSerializer.Deserialize<LotsofLootPresetConfig>(File.ReadAllText(PresetPath(CurrentlyLoadedPreset)), JsonOptions)!;
+        LotsofLootPresetConfig = ReadJson<LotsofLootPresetConfig>(PresetPath(CurrentlyLoadedPreset));
         EditablePresetHolder = new EditablePresetHolder(LotsofLootPresetConfig);
     }
 
@@ -58,9 +58,10 @@ public class ConfigService
     }
 
     /// <summary>Reads the loaded preset's file again, discarding every pending change.</summary>
-    public async Task ReloadConfig()
+    public Task ReloadConfig()
     {
-        SwitchTo(CurrentlyLoadedPreset, await ReadPreset(CurrentlyLoadedPreset));
+        SwitchTo(CurrentlyLoadedPreset, ReadJson<LotsofLootPresetConfig>(PresetPath(CurrentlyLoadedPreset)));
+        return Task.CompletedTask;
     }
 
     /// <summary>Switches to another preset, which config.json then names for the next start.</summary>
@@ -68,7 +69,7 @@ public class ConfigService
     {
         try
         {
-            var preset = await ReadPreset(name);
+            var preset = ReadJson<LotsofLootPresetConfig>(PresetPath(name));
             LotsofLootConfig.PresetName = name;
             await WriteConfig();
             SwitchTo(name, preset);
@@ -112,12 +113,8 @@ public class ConfigService
         EditablePresetHolderChanged?.Invoke();
     }
 
-    private async Task<LotsofLootPresetConfig> ReadPreset(string name)
-    {
-        await using var stream = File.OpenRead(PresetPath(name));
-        return await JsonSerializer.DeserializeAsync<LotsofLootPresetConfig>(stream, JsonOptions)
-               ?? throw new InvalidDataException($"Preset '{name}' is empty");
-    }
+    private static T ReadJson<T>(string path) =>
+        JsonSerializer.Deserialize<T>(File.ReadAllText(path), JsonOptions) ?? throw new InvalidDataException($"'{path}' is empty");
 
     private static Task WriteJson<T>(string path, T value) => File.WriteAllTextAsync(path, JsonSerializer.Serialize(value, JsonOptions));
 }

@@ -5,7 +5,6 @@ using LotsofLoot.Web.Pages;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -58,10 +57,7 @@ public class DashboardTests : EditorContext
         feed.Dispose();
     }
 
-    private GitHubReleaseService ServiceFor(string? url) => new(
-        ConfigService,
-        new ConfigurationBuilder().AddInMemoryCollection([new(GitHubReleaseService.FeedUrlSetting, url)]).Build(),
-        NullLogger<GitHubReleaseService>.Instance);
+    private GitHubReleaseService ServiceFor(string? url) => new(ConfigService, FeedSettings(url), NullLogger<GitHubReleaseService>.Instance);
 
     [Fact]
     public void DashboardShowsTheUpdateBannerAndTheTimelineInFeedOrder()

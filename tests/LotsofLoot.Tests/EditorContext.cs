@@ -21,17 +21,15 @@ public abstract class EditorContext : BunitContext
 
     protected EditorContext(string? releaseFeedUrl = null)
     {
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "config.json"), Path.Combine(ModFolder, "config.json"));
-        Directory.CreateDirectory(Path.Combine(ModFolder, "Presets"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "Presets", "default.json"), Path.Combine(ModFolder, "Presets", "default.json"));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "config.json"), ModFile("config.json"));
+        Directory.CreateDirectory(ModFile("Presets"));
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Presets", "default.json"), ModFile("Presets/default.json"));
 
         ConfigService = new ConfigService(NullLogger<ConfigService>.Instance, ModFolder);
         Services.AddSingleton(typeof(ILogger<>), typeof(NullLogger<>));
         Services.AddSingleton(ConfigService);
         Services.AddSingleton(new LocaleCacheService(new DatabaseService()));
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
-            .AddInMemoryCollection([new(GitHubReleaseService.FeedUrlSetting, releaseFeedUrl)])
-            .Build());
+        Services.AddSingleton(FeedSettings(releaseFeedUrl));
         Services.AddSingleton<GitHubReleaseService>();
         Services.AddMudServices();
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -40,6 +38,9 @@ public abstract class EditorContext : BunitContext
 
     /// <summary>Where MudBlazor renders open menus and autocomplete lists.</summary>
     protected IRenderedComponent<MudPopoverProvider> Popovers { get; }
+
+    protected static IConfiguration FeedSettings(string? releaseFeedUrl) =>
+        new ConfigurationBuilder().AddInMemoryCollection([new(GitHubReleaseService.FeedUrlSetting, releaseFeedUrl)]).Build();
 
     protected string ModFile(string relativePath) => Path.Combine(ModFolder, relativePath);
 

@@ -14,14 +14,10 @@ public class DatabaseService
 {
     private static readonly string DataFolder = Path.Combine(AppContext.BaseDirectory, "Data");
 
-    private readonly Lazy<Dictionary<MongoId, TemplateItem>> items = new(() => Read<Dictionary<MongoId, TemplateItem>>("items.json"));
-
-    private readonly Lazy<Dictionary<string, string>> englishLocale = new(() => Read<Dictionary<string, string>>("locale_en.json"));
-
-    public Dictionary<MongoId, TemplateItem> GetItems() => items.Value;
+    public Dictionary<MongoId, TemplateItem> GetItems() => Read<Dictionary<MongoId, TemplateItem>>("items.json");
 
     /// <summary>Locale texts by key, such as "&lt;id&gt; Name" for an item's name.</summary>
-    public Dictionary<string, string> GetEnglishLocale() => englishLocale.Value;
+    public Dictionary<string, string> GetEnglishLocale() => Read<Dictionary<string, string>>("locale_en.json");
 
     private static T Read<T>(string file) =>
         JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(DataFolder, file)), JsonSerializerOptions.Web)!;
