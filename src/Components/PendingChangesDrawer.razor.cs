@@ -40,7 +40,7 @@ public class PendingChangesDrawer : ComponentBase, IDisposable
 
         builder.OpenElement(3, "aside");
         builder.AddAttribute(4, "class", Open ? "lotsofloot-drawer lotsofloot-drawer-open" : "lotsofloot-drawer");
-        builder.AddAttribute(5, "aria-hidden", !Open);
+        builder.AddAttribute(5, "aria-hidden", Open ? "false" : "true");
 
         builder.OpenElement(6, "div");
         builder.AddAttribute(7, "class", "lotsofloot-drawer-inner");
