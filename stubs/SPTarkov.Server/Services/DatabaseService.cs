@@ -7,7 +7,7 @@ using SPTarkov.Server.Core.Models.Common;
 namespace SPTarkov.Server.Core.Services;
 
 /// <summary>An item template: "Item" for a real item, "Node" for a group of items.</summary>
-public sealed record TemplateItem(MongoId? Parent, string Type);
+public sealed record TemplateItem(string Type);
 
 [Injectable]
 public class DatabaseService
