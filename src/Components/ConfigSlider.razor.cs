@@ -15,12 +15,6 @@ namespace LotsofLoot.Web.Components;
 public class ConfigSlider<SliderType> : ComponentBase, IDisposable
     where SliderType : struct, INumber<SliderType>
 {
-    private const string UndoIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12.5 8c-2.65 0-5.05.99-6.9 2.6L2 7v9h9l-3.62-3.62c1.39-1.16 3.16-1.88 5.12-1.88 3.54 0 6.55 2.31 7.6 5.5l2.37-.78C21.08 11.03 17.15 8 12.5 8z\"/>";
-
-    private const string ResetIcon =
-        "<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><g><path d=\"M12,5V2L8,6l4,4V7c3.31,0,6,2.69,6,6c0,2.97-2.17,5.43-5,5.91v2.02c3.95-0.49,7-3.85,7-7.93C20,8.58,16.42,5,12,5z\"/><path d=\"M6,13c0-1.65,0.67-3.15,1.76-4.24L6.34,7.34C4.9,8.79,4,10.79,4,13c0,4.08,3.05,7.44,7,7.93v-2.02 C8.17,18.43,6,15.97,6,13z\"/></g></g>";
-
     [Inject] private ConfigService configService { get; set; }
 
     [CascadingParameter(Name = "SettingsFilterText")]
@@ -149,7 +143,7 @@ public class ConfigSlider<SliderType> : ComponentBase, IDisposable
     private void RenderUndoButton(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudIconButton>(41);
-        builder.AddComponentParameter(42, "Icon", UndoIcon);
+        builder.AddComponentParameter(42, "Icon", Icons.Material.Filled.Undo);
         builder.AddComponentParameter(43, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Undo)));
         builder.AddComponentParameter(44, "Variant", Variant.Outlined);
         builder.AddComponentParameter(45, "Color", Color.Secondary);
@@ -161,7 +155,7 @@ public class ConfigSlider<SliderType> : ComponentBase, IDisposable
     private void RenderDefaultButton(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudIconButton>(51);
-        builder.AddComponentParameter(52, "Icon", ResetIcon);
+        builder.AddComponentParameter(52, "Icon", Icons.Material.Filled.RestartAlt);
         builder.AddComponentParameter(53, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(SetDefault)));
         builder.AddComponentParameter(54, "Variant", Variant.Outlined);
         builder.AddComponentParameter(55, "Color", Color.Secondary);

@@ -16,18 +16,6 @@ namespace LotsofLoot.Web.Components;
 /// </summary>
 public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
 {
-    private const string DeleteIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>";
-
-    private const string AddIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
-
-    private const string UndoIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12.5 8c-2.65 0-5.05.99-6.9 2.6L2 7v9h9l-3.62-3.62c1.39-1.16 3.16-1.88 5.12-1.88 3.54 0 6.55 2.31 7.6 5.5l2.37-.78C21.08 11.03 17.15 8 12.5 8z\"/>";
-
-    private const string ResetIcon =
-        "<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><g><path d=\"M12,5V2L8,6l4,4V7c3.31,0,6,2.69,6,6c0,2.97-2.17,5.43-5,5.91v2.02c3.95-0.49,7-3.85,7-7.93C20,8.58,16.42,5,12,5z\"/><path d=\"M6,13c0-1.65,0.67-3.15,1.76-4.24L6.34,7.34C4.9,8.79,4,10.79,4,13c0,4.08,3.05,7.44,7,7.93v-2.02 C8.17,18.43,6,15.97,6,13z\"/></g></g>";
-
     [Parameter]
     public required string Key { get; set; }
 
@@ -176,7 +164,7 @@ public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
                 EventCallback.Factory.Create<int?>(this, newVal => OnLimitChanged(currentKey, limit.Keys, newVal)));
 
             builder.OpenComponent<MudIconButton>(14);
-            builder.AddComponentParameter(15, "Icon", DeleteIcon);
+            builder.AddComponentParameter(15, "Icon", Icons.Material.Filled.Delete);
             builder.AddComponentParameter(16, "Color", Color.Error);
             builder.AddComponentParameter(17, "Size", Size.Small);
             builder.AddComponentParameter(18, "Title", "Remove");
@@ -209,7 +197,7 @@ public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
         builder.AddComponentParameter(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddItem));
         builder.AddComponentParameter(30, "Variant", Variant.Filled);
         builder.AddComponentParameter(31, "Color", Color.Warning);
-        builder.AddComponentParameter(32, "StartIcon", AddIcon);
+        builder.AddComponentParameter(32, "StartIcon", Icons.Material.Filled.Add);
         builder.AddComponentParameter(33, "Size", Size.Small);
         builder.AddComponentParameter(34, "Disabled", !IsValidNewKey);
         builder.AddAttribute(35, "ChildContent", (RenderFragment)(content => content.AddContent(0, "Add")));
@@ -278,12 +266,12 @@ public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
         // only while it differs from the default.
         if (!DictionariesEqual(Value, OriginalValue))
         {
-            RenderActionButton(builder, 0, "Undo All", UndoIcon, Undo);
+            RenderActionButton(builder, 0, "Undo All", Icons.Material.Filled.Undo, Undo);
         }
 
         if (!DictionariesEqual(Value, DefaultValue))
         {
-            RenderActionButton(builder, 1, "Reset to Default", ResetIcon, SetDefault);
+            RenderActionButton(builder, 1, "Reset to Default", Icons.Material.Filled.RestartAlt, SetDefault);
         }
     }
 

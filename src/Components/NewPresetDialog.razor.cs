@@ -115,8 +115,7 @@ public class NewPresetDialog : ComponentBase
         builder.AddComponentParameter(50, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Confirm));
         builder.AddComponentParameter(51, "Variant", Variant.Filled);
         builder.AddComponentParameter(52, "Color", Color.Warning);
-        builder.AddComponentParameter(53, "StartIcon",
-            "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M16 1H4c-1.1 0-2 .9-2 2v14h2V3h12V1zm3 4H8c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h11c1.1 0 2-.9 2-2V7c0-1.1-.9-2-2-2zm0 16H8V7h11v14z\"/>");
+        builder.AddComponentParameter(53, "StartIcon", Icons.Material.Filled.ContentCopy);
         // The blank check is needed because Validation returns null for an empty name.
         builder.AddComponentParameter(54, "Disabled", isSaving || Validation is not null || string.IsNullOrWhiteSpace(name));
         builder.AddComponentParameter(55, "ChildContent", (RenderFragment)(content => content.AddContent(56, isSaving ? "Creating..." : "Create preset")));

@@ -63,8 +63,7 @@ public class PendingChangesDrawer : ComponentBase, IDisposable
         builder.AddMarkupContent(21, " ");
 
         builder.OpenComponent<MudIconButton>(22);
-        builder.AddComponentParameter(23, "Icon",
-            "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12z\"/>");
+        builder.AddComponentParameter(23, "Icon", Icons.Material.Filled.Close);
         builder.AddComponentParameter(24, "Size", Size.Small);
         builder.AddComponentParameter(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
         builder.CloseComponent();
@@ -100,8 +99,7 @@ public class PendingChangesDrawer : ComponentBase, IDisposable
                 builder.AddMarkupContent(36, " ");
 
                 builder.OpenComponent<MudIconButton>(37);
-                builder.AddComponentParameter(38, "Icon",
-                    "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12.5 8c-2.65 0-5.05.99-6.9 2.6L2 7v9h9l-3.62-3.62c1.39-1.16 3.16-1.88 5.12-1.88 3.54 0 6.55 2.31 7.6 5.5l2.37-.78C21.08 11.03 17.15 8 12.5 8z\"/>");
+                builder.AddComponentParameter(38, "Icon", Icons.Material.Filled.Undo);
                 builder.AddComponentParameter(39, "Size", Size.Small);
                 builder.AddComponentParameter(40, "Color", Color.Secondary);
                 builder.AddComponentParameter(41, "Title", "Revert this setting");

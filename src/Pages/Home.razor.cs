@@ -69,7 +69,7 @@ public class Home : ComponentBase, IDisposable
                         banner.OpenComponent<MudIcon>(26);
                         // Icon strings are raw SVG child markup that MudIcon places inside its svg
                         // element, not icon names.
-                        banner.AddComponentParameter(27, "Icon", "<path d=\"M0 .5h24v24H0z\" fill=\"none\"/><path d=\"M12 16.5l4-4h-3v-9h-2v9H8l4 4zm9-13h-6v1.99h6v14.03H3V5.49h6V3.5H3c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h18c1.1 0 2-.9 2-2v-14c0-1.1-.9-2-2-2z\"/>");
+                        banner.AddComponentParameter(27, "Icon", Icons.Material.Filled.SystemUpdateAlt);
                         banner.AddComponentParameter(28, "Color", Color.Warning);
                         banner.AddComponentParameter(29, "Size", Size.Large);
                         banner.CloseComponent();
@@ -96,7 +96,7 @@ public class Home : ComponentBase, IDisposable
                             banner.AddComponentParameter(40, "Target", "_blank");
                             banner.AddComponentParameter(41, "Variant", Variant.Filled);
                             banner.AddComponentParameter(42, "Color", Color.Warning);
-                            banner.AddComponentParameter(43, "EndIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 19H5V5h7V3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2v-7h-2v7zM14 3v2h3.59l-9.83 9.83 1.41 1.41L19 6.41V10h2V3h-7z\"/>");
+                            banner.AddComponentParameter(43, "EndIcon", Icons.Material.Filled.OpenInNew);
                             banner.AddAttribute(44, "ChildContent", (RenderFragment)(text => text.AddContent(45, "Get it")));
                             banner.CloseComponent();
                         }
@@ -118,13 +118,13 @@ public class Home : ComponentBase, IDisposable
             page.OpenElement(51, "span");
             page.AddAttribute(52, "class", "lotsofloot-home-link-icon");
             page.OpenComponent<MudIcon>(53);
-            page.AddComponentParameter(54, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 18l2 1V3c0-1.1-.9-2-2-2H8.99C7.89 1 7 1.9 7 3h10c1.1 0 2 .9 2 2v13zM15 5H5c-1.1 0-2 .9-2 2v16l7-3 7 3V7c0-1.1-.9-2-2-2z\"/>");
+            page.AddComponentParameter(54, "Icon", Icons.Material.Filled.Bookmarks);
             page.CloseComponent();
             page.CloseElement();
             page.AddMarkupContent(55, "\n            ");
             page.AddMarkupContent(56, "<span class=\"lotsofloot-home-link-copy\"><strong>Presets</strong><span>Load and manage complete configurations.</span></span>\n            ");
             page.OpenComponent<MudIcon>(57);
-            page.AddComponentParameter(58, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8z\"/>");
+            page.AddComponentParameter(58, "Icon", Icons.Material.Filled.ArrowForward);
             page.AddComponentParameter(59, "Class", "lotsofloot-home-link-arrow");
             page.CloseComponent();
             page.CloseElement();
@@ -136,13 +136,13 @@ public class Home : ComponentBase, IDisposable
             page.OpenElement(64, "span");
             page.AddAttribute(65, "class", "lotsofloot-home-link-icon");
             page.OpenComponent<MudIcon>(66);
-            page.AddComponentParameter(67, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17v2h6v-2H3zM3 5v2h10V5H3zm10 16v-2h8v-2h-8v-2h-2v6h2zM7 9v2H3v2h4v2h2V9H7zm14 4v-2H11v2h10zm-6-4h2V7h4V5h-4V3h-2v6z\"/>");
+            page.AddComponentParameter(67, "Icon", Icons.Material.Filled.Tune);
             page.CloseComponent();
             page.CloseElement();
             page.AddMarkupContent(68, "\n            ");
             page.AddMarkupContent(69, "<span class=\"lotsofloot-home-link-copy\"><strong>General settings</strong><span>Control global spawning behavior.</span></span>\n            ");
             page.OpenComponent<MudIcon>(70);
-            page.AddComponentParameter(71, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8z\"/>");
+            page.AddComponentParameter(71, "Icon", Icons.Material.Filled.ArrowForward);
             page.AddComponentParameter(72, "Class", "lotsofloot-home-link-arrow");
             page.CloseComponent();
             page.CloseElement();
@@ -154,13 +154,13 @@ public class Home : ComponentBase, IDisposable
             page.OpenElement(77, "span");
             page.AddAttribute(78, "class", "lotsofloot-home-link-icon");
             page.OpenComponent<MudIcon>(79);
-            page.AddComponentParameter(80, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M20,2H4C3,2,2,2.9,2,4v3.01C2,7.73,2.43,8.35,3,8.7V20c0,1.1,1.1,2,2,2h14c0.9,0,2-0.9,2-2V8.7c0.57-0.35,1-0.97,1-1.69V4 C22,2.9,21,2,20,2z M15,14H9v-2h6V14z M20,7H4V4h16V7z\"/></g>");
+            page.AddComponentParameter(80, "Icon", Icons.Material.Filled.Inventory2);
             page.CloseComponent();
             page.CloseElement();
             page.AddMarkupContent(81, "\n            ");
             page.AddMarkupContent(82, "<span class=\"lotsofloot-home-link-copy\"><strong>Loot settings</strong><span>Tune locations, rooms, and containers.</span></span>\n            ");
             page.OpenComponent<MudIcon>(83);
-            page.AddComponentParameter(84, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8z\"/>");
+            page.AddComponentParameter(84, "Icon", Icons.Material.Filled.ArrowForward);
             page.AddComponentParameter(85, "Class", "lotsofloot-home-link-arrow");
             page.CloseComponent();
             page.CloseElement();
@@ -172,7 +172,7 @@ public class Home : ComponentBase, IDisposable
             page.OpenElement(90, "span");
             page.AddAttribute(91, "class", "lotsofloot-home-link-icon");
             page.OpenComponent<MudIcon>(92);
-            page.AddComponentParameter(93, "Icon", "<path d=\"M0 0h24v24H0zm21.02 19c0 1.1-.9 2-2 2h-14c-1.1 0-2-.9-2-2V5c0-1.1.9-2 2-2h14c1.1 0 2 .9 2 2v14z\" fill=\"none\"/><path d=\"M19 3H5c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h14c1.1 0 2-.9 2-2V5c0-1.1-.9-2-2-2zM7.5 18c-.83 0-1.5-.67-1.5-1.5S6.67 15 7.5 15s1.5.67 1.5 1.5S8.33 18 7.5 18zm0-9C6.67 9 6 8.33 6 7.5S6.67 6 7.5 6 9 6.67 9 7.5 8.33 9 7.5 9zm4.5 4.5c-.83 0-1.5-.67-1.5-1.5s.67-1.5 1.5-1.5 1.5.67 1.5 1.5-.67 1.5-1.5 1.5zm4.5 4.5c-.83 0-1.5-.67-1.5-1.5s.67-1.5 1.5-1.5 1.5.67 1.5 1.5-.67 1.5-1.5 1.5zm0-9c-.83 0-1.5-.67-1.5-1.5S15.67 6 16.5 6s1.5.67 1.5 1.5S17.33 9 16.5 9z\"/>");
+            page.AddComponentParameter(93, "Icon", Icons.Material.Filled.Casino);
             page.CloseComponent();
             page.CloseElement();
             page.AddMarkupContent(94, "\n            ");
@@ -180,7 +180,7 @@ public class Home : ComponentBase, IDisposable
             // entity here. Text passed to AddContent, such as release titles, is encoded instead.
             page.AddMarkupContent(95, "<span class=\"lotsofloot-home-link-copy\"><strong>Pools &amp; containers</strong><span>Bias spawn pools and static containers.</span></span>\n            ");
             page.OpenComponent<MudIcon>(96);
-            page.AddComponentParameter(97, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 4l-1.41 1.41L16.17 11H4v2h12.17l-5.58 5.59L12 20l8-8z\"/>");
+            page.AddComponentParameter(97, "Icon", Icons.Material.Filled.ArrowForward);
             page.AddComponentParameter(98, "Class", "lotsofloot-home-link-arrow");
             page.CloseComponent();
             page.CloseElement();
@@ -217,7 +217,7 @@ public class Home : ComponentBase, IDisposable
             page.AddComponentParameter(120, "Variant", Variant.Text);
             page.AddComponentParameter(121, "Color", Color.Secondary);
             page.AddComponentParameter(122, "Size", Size.Small);
-            page.AddComponentParameter(123, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17.65 6.35C16.2 4.9 14.21 4 12 4c-4.42 0-7.99 3.58-7.99 8s3.57 8 7.99 8c3.73 0 6.84-2.55 7.73-6h-2.08c-.82 2.33-3.04 4-5.65 4-3.31 0-6-2.69-6-6s2.69-6 6-6c1.66 0 3.14.69 4.22 1.78L13 11h7V4l-2.35 2.35z\"/>");
+            page.AddComponentParameter(123, "StartIcon", Icons.Material.Filled.Refresh);
             page.AddAttribute(124, "ChildContent", (RenderFragment)(text => text.AddContent(125, "Refresh")));
             page.CloseComponent();
             page.CloseElement();
@@ -250,7 +250,7 @@ public class Home : ComponentBase, IDisposable
                 page.AddAttribute(139, "ChildContent", (RenderFragment)(status =>
                 {
                     status.OpenComponent<MudIcon>(140);
-                    status.AddComponentParameter(141, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19.35 10.04C18.67 6.59 15.64 4 12 4c-1.48 0-2.85.43-4.01 1.17l1.46 1.46C10.21 6.23 11.08 6 12 6c3.04 0 5.5 2.46 5.5 5.5v.5H19c1.66 0 3 1.34 3 3 0 1.13-.64 2.11-1.56 2.62l1.45 1.45C23.16 18.16 24 16.68 24 15c0-2.64-2.05-4.78-4.65-4.96zM3 5.27l2.75 2.74C2.56 8.15 0 10.77 0 14c0 3.31 2.69 6 6 6h11.73l2 2L21 20.73 4.27 4 3 5.27zM7.73 10l8 8H6c-2.21 0-4-1.79-4-4s1.79-4 4-4h1.73z\"/>");
+                    status.AddComponentParameter(141, "Icon", Icons.Material.Filled.CloudOff);
                     status.AddComponentParameter(142, "Color", Color.Default);
                     status.CloseComponent();
                     status.AddMarkupContent(143, "\n                ");
@@ -336,7 +336,7 @@ public class Home : ComponentBase, IDisposable
                         page.AddComponentParameter(183, "Href", release.HtmlUrl);
                         page.AddComponentParameter(184, "Target", "_blank");
                         page.AddComponentParameter(185, "Size", Size.Small);
-                        page.AddComponentParameter(186, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 19H5V5h7V3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2v-7h-2v7zM14 3v2h3.59l-9.83 9.83 1.41 1.41L19 6.41V10h2V3h-7z\"/>");
+                        page.AddComponentParameter(186, "Icon", Icons.Material.Filled.OpenInNew);
                         page.AddComponentParameter(187, "Title", "View on GitHub");
                         page.CloseComponent();
                     }

@@ -16,15 +16,6 @@ namespace LotsofLoot.Web.Shared;
 /// </summary>
 public class Appbar : ComponentBase, IDisposable
 {
-    private const string ArrowDownIcon =
-        "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M7.41 8.59 12 13.17l4.59-4.58L18 10l-6 6-6-6 1.41-1.41z\"/>";
-
-    private const string RefreshIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17.65 6.35C16.2 4.9 14.21 4 12 4c-4.42 0-7.99 3.58-7.99 8s3.57 8 7.99 8c3.73 0 6.84-2.55 7.73-6h-2.08c-.82 2.33-3.04 4-5.65 4-3.31 0-6-2.69-6-6s2.69-6 6-6c1.66 0 3.14.69 4.22 1.78L13 11h7V4l-2.35 2.35z\"/>";
-
-    private const string SaveIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>";
-
     [Inject]
     private ISnackbar Snackbar { get; set; }
 
@@ -113,7 +104,7 @@ public class Appbar : ComponentBase, IDisposable
                 builder.AddComponentParameter(21, "Label", item.Title);
                 builder.AddComponentParameter(22, "Variant", Variant.Text);
                 builder.AddComponentParameter(23, "Color", Color.Inherit);
-                builder.AddComponentParameter(24, "EndIcon", ArrowDownIcon);
+                builder.AddComponentParameter(24, "EndIcon", Icons.Material.Filled.KeyboardArrowDown);
                 builder.AddComponentParameter(25, "AnchorOrigin", (Origin?)Origin.BottomCenter);
                 builder.AddComponentParameter(26, "TransformOrigin", Origin.TopCenter);
                 // Each child becomes a menu entry; the parent item itself has no Href, only its
@@ -153,7 +144,7 @@ public class Appbar : ComponentBase, IDisposable
         builder.OpenComponent<MudButton>(46);
         builder.AddComponentParameter(47, "Variant", Variant.Outlined);
         builder.AddComponentParameter(48, "Color", Color.Secondary);
-        builder.AddComponentParameter(49, "StartIcon", RefreshIcon);
+        builder.AddComponentParameter(49, "StartIcon", Icons.Material.Filled.Refresh);
         builder.AddComponentParameter(50, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnReloadClicked));
         builder.AddComponentParameter(51, "Disabled", isSaving);
         builder.AddAttribute(52, "ChildContent", (RenderFragment)(content => content.AddContent(53, "Reload")));
@@ -164,7 +155,7 @@ public class Appbar : ComponentBase, IDisposable
         builder.OpenComponent<MudButton>(55);
         builder.AddComponentParameter(56, "Variant", Variant.Filled);
         builder.AddComponentParameter(57, "Color", Color.Warning);
-        builder.AddComponentParameter(58, "StartIcon", SaveIcon);
+        builder.AddComponentParameter(58, "StartIcon", Icons.Material.Filled.Save);
         builder.AddComponentParameter(59, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSaveClicked));
         // Save is blocked while a save is running and when there is nothing to save, so a second
         // click cannot start an overlapping save.
