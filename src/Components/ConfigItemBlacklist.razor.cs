@@ -262,15 +262,15 @@ public class ConfigItemBlacklist : ComponentBase, IDisposable
                     foreach (var itemId in blacklist)
                     {
                         chips.OpenComponent<MudChip<string>>(77);
-                        chips.AddComponentParameter(78, "Size", (Size?)Size.Small);
-                        chips.AddComponentParameter(79, "Color", (Color?)Color.Warning);
-                        chips.AddComponentParameter(80, "Variant", (Variant?)Variant.Outlined);
+                        chips.AddComponentParameter(78, "Size", Size.Small);
+                        chips.AddComponentParameter(79, "Color", Color.Warning);
+                        chips.AddComponentParameter(80, "Variant", Variant.Outlined);
                         // Text must stay the raw id, because OnClose hands chip.Text to
                         // RemoveBlacklistedItem, which parses it back into a MongoId. The visible
                         // label comes from ChildContent.
                         chips.AddComponentParameter(81, "Text", itemId.ToString());
                         chips.AddAttribute(82, "ChildContent", (RenderFragment)(chip =>
-                            chip.AddContent(83, localeCacheService.FetchLocale((string)itemId))));
+                            chip.AddContent(83, localeCacheService.FetchLocale(itemId))));
                         chips.CloseComponent();
                     }
                 }));

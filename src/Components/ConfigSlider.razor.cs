@@ -94,7 +94,7 @@ public class ConfigSlider<SliderType> : ComponentBase, IDisposable
         builder.AddComponentParameter(27, "Value", Value);
         // The field reports edits to OnValueChanged rather than writing Value directly, so every
         // edit goes through pending-change tracking.
-        builder.AddComponentParameter(28, "ValueChanged", EventCallback.Factory.Create<SliderType>(this, new Func<SliderType, Task>(OnValueChanged)));
+        builder.AddComponentParameter(28, "ValueChanged", EventCallback.Factory.Create<SliderType>(this, OnValueChanged));
         builder.AddComponentParameter(29, "Min", Min);
         builder.AddComponentParameter(30, "Max", Max);
         // Steps is passed as the field's increment, not as a count of steps between Min and Max.
@@ -144,7 +144,7 @@ public class ConfigSlider<SliderType> : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudIconButton>(41);
         builder.AddComponentParameter(42, "Icon", Icons.Material.Filled.Undo);
-        builder.AddComponentParameter(43, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Undo)));
+        builder.AddComponentParameter(43, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Undo));
         builder.AddComponentParameter(44, "Variant", Variant.Outlined);
         builder.AddComponentParameter(45, "Color", Color.Secondary);
         builder.AddComponentParameter(46, "Size", Size.Small);
@@ -156,7 +156,7 @@ public class ConfigSlider<SliderType> : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudIconButton>(51);
         builder.AddComponentParameter(52, "Icon", Icons.Material.Filled.RestartAlt);
-        builder.AddComponentParameter(53, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(SetDefault)));
+        builder.AddComponentParameter(53, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SetDefault));
         builder.AddComponentParameter(54, "Variant", Variant.Outlined);
         builder.AddComponentParameter(55, "Color", Color.Secondary);
         builder.AddComponentParameter(56, "Size", Size.Small);

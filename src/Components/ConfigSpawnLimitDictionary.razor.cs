@@ -146,7 +146,7 @@ public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
             builder.AddAttribute(6, "class",
                 IsItemChanged(currentKey) ? "lotsofloot-dict-row lotsofloot-dict-row-changed" : "lotsofloot-dict-row");
 
-            RenderKeySearch(builder, 7, null, (string)currentKey,
+            RenderKeySearch(builder, 7, null, currentKey,
                 EventCallback.Factory.Create<string>(this, newKeyValue => OnKeyChanged(currentKey, newKeyValue)));
 
             builder.OpenElement(8, "span");
@@ -249,7 +249,7 @@ public class ConfigSpawnLimitDictionary : ComponentBase, IDisposable
         // A null limit displays as "Any"; clearing a field stores null rather than zero.
         builder.AddComponentParameter(1, "Placeholder", "Any");
         // Zero is the lowest accepted limit.
-        builder.AddComponentParameter(2, "Min", (int?)0);
+        builder.AddComponentParameter(2, "Min", 0);
         builder.AddComponentParameter(3, "HideSpinButtons", true);
         builder.AddComponentParameter(4, "Clearable", true);
         builder.AddComponentParameter(5, "Value", value);

@@ -23,14 +23,14 @@ public partial class LooseContainerLoot : ComponentBase, IDisposable {
     /// means no limit for that kind, while 0 means none may spawn.
     /// </summary>
     private static readonly Dictionary<MongoId, LootInLooseContainerSpawnLimit> DefaultSpawnLimits = new() {
-                                                                                                              { (MongoId)"60b0f6c058e0b0481a09ad11", new LootInLooseContainerSpawnLimit { Keycards = 0 } },
-                                                                                                              { (MongoId)"5783c43d2459774bbe137486", new LootInLooseContainerSpawnLimit { Keycards = 0 } },
-                                                                                                              { (MongoId)"619cbf9e0a7c3a1a2731940a", new LootInLooseContainerSpawnLimit { Keycards = 2 } },
-                                                                                                              { (MongoId)"590c60fc86f77412b13fddcf", new LootInLooseContainerSpawnLimit { Keys = 3, Keycards = 1 } },
-                                                                                                              { (MongoId)"5d235bb686f77443f4331278", new LootInLooseContainerSpawnLimit { Keys = 3, Keycards = 1 } },
-                                                                                                              { (MongoId)"59fafd4b86f7745ca07e1232", new LootInLooseContainerSpawnLimit { Keys = 5 } },
-                                                                                                              { (MongoId)"62a09d3bcf4a99369e262447", new LootInLooseContainerSpawnLimit { Keys = 2 } },
-                                                                                                              { (MongoId)"67d3ed3271c17ff82e0a5b0b", new LootInLooseContainerSpawnLimit { Keys = 5, Keycards = 2 } }
+                                                                                                              { "60b0f6c058e0b0481a09ad11", new LootInLooseContainerSpawnLimit { Keycards = 0 } },
+                                                                                                              { "5783c43d2459774bbe137486", new LootInLooseContainerSpawnLimit { Keycards = 0 } },
+                                                                                                              { "619cbf9e0a7c3a1a2731940a", new LootInLooseContainerSpawnLimit { Keycards = 2 } },
+                                                                                                              { "590c60fc86f77412b13fddcf", new LootInLooseContainerSpawnLimit { Keys = 3, Keycards = 1 } },
+                                                                                                              { "5d235bb686f77443f4331278", new LootInLooseContainerSpawnLimit { Keys = 3, Keycards = 1 } },
+                                                                                                              { "59fafd4b86f7745ca07e1232", new LootInLooseContainerSpawnLimit { Keys = 5 } },
+                                                                                                              { "62a09d3bcf4a99369e262447", new LootInLooseContainerSpawnLimit { Keys = 2 } },
+                                                                                                              { "67d3ed3271c17ff82e0a5b0b", new LootInLooseContainerSpawnLimit { Keys = 5, Keycards = 2 } }
                                                                                                           };
 
     /// <summary>
@@ -38,12 +38,12 @@ public partial class LooseContainerLoot : ComponentBase, IDisposable {
     /// container ids that appear as keys here and in DefaultSpawnLimits.
     /// </summary>
     private static readonly Dictionary<MongoId, List<MongoId>> DefaultBlacklist = new() {
-                                                                                            { (MongoId)"590c60fc86f77412b13fddcf", [.. DefaultBlacklistedKeycards] },
-                                                                                            { (MongoId)"5d235bb686f77443f4331278", [.. DefaultBlacklistedKeycards] },
-                                                                                            { (MongoId)"59fafd4b86f7745ca07e1232", [.. DefaultBlacklistedKeycards] },
-                                                                                            { (MongoId)"62a09d3bcf4a99369e262447", [.. DefaultBlacklistedKeycards] },
+                                                                                            { "590c60fc86f77412b13fddcf", [.. DefaultBlacklistedKeycards] },
+                                                                                            { "5d235bb686f77443f4331278", [.. DefaultBlacklistedKeycards] },
+                                                                                            { "59fafd4b86f7745ca07e1232", [.. DefaultBlacklistedKeycards] },
+                                                                                            { "62a09d3bcf4a99369e262447", [.. DefaultBlacklistedKeycards] },
                                                                                             {
-                                                                                                (MongoId)"67d3ed3271c17ff82e0a5b0b",
+                                                                                                "67d3ed3271c17ff82e0a5b0b",
                                                                                                 [
                                                                                                     .. DefaultBlacklistedKeycards,
                                                                                                     "59fafd4b86f7745ca07e1232",

@@ -297,9 +297,9 @@ public class Home : ComponentBase, IDisposable
                     {
                         var matches = GitHubReleaseService.MatchesRunningPlatform(tag);
                         page.OpenComponent<MudChip<string>>(163);
-                        page.AddComponentParameter(164, "Size", (Size?)Size.Small);
-                        page.AddComponentParameter(165, "Color", (Color?)(matches ? Color.Success : Color.Default));
-                        page.AddComponentParameter(166, "Variant", (Variant?)Variant.Outlined);
+                        page.AddComponentParameter(164, "Size", Size.Small);
+                        page.AddComponentParameter(165, "Color", matches ? Color.Success : Color.Default);
+                        page.AddComponentParameter(166, "Variant", Variant.Outlined);
                         // Non-matching chips get a null title, so only matching chips carry a
                         // tooltip.
                         page.AddComponentParameter(167, "Title", matches ? "Matches the server you are running" : null);
@@ -311,9 +311,9 @@ public class Home : ComponentBase, IDisposable
                     if (IsRunningVersion(release))
                     {
                         page.OpenComponent<MudChip<string>>(170);
-                        page.AddComponentParameter(171, "Size", (Size?)Size.Small);
-                        page.AddComponentParameter(172, "Color", (Color?)Color.Success);
-                        page.AddComponentParameter(173, "Variant", (Variant?)Variant.Outlined);
+                        page.AddComponentParameter(171, "Size", Size.Small);
+                        page.AddComponentParameter(172, "Color", Color.Success);
+                        page.AddComponentParameter(173, "Variant", Variant.Outlined);
                         page.AddAttribute(174, "ChildContent", (RenderFragment)(text => text.AddContent(175, "Running")));
                         page.CloseComponent();
                     }
@@ -322,9 +322,9 @@ public class Home : ComponentBase, IDisposable
                     if (release.Prerelease)
                     {
                         page.OpenComponent<MudChip<string>>(176);
-                        page.AddComponentParameter(177, "Size", (Size?)Size.Small);
-                        page.AddComponentParameter(178, "Color", (Color?)Color.Info);
-                        page.AddComponentParameter(179, "Variant", (Variant?)Variant.Outlined);
+                        page.AddComponentParameter(177, "Size", Size.Small);
+                        page.AddComponentParameter(178, "Color", Color.Info);
+                        page.AddComponentParameter(179, "Variant", Variant.Outlined);
                         page.AddAttribute(180, "ChildContent", (RenderFragment)(text => text.AddContent(181, "Pre-release")));
                         page.CloseComponent();
                     }

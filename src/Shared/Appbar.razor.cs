@@ -45,14 +45,14 @@ public class Appbar : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudStack>(0);
         builder.AddComponentParameter(1, "Row", true);
-        builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
-        builder.AddComponentParameter(3, "Justify", (Justify?)Justify.SpaceBetween);
+        builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
+        builder.AddComponentParameter(3, "Justify", Justify.SpaceBetween);
         builder.AddComponentParameter(4, "Class", "lotsofloot-toolbar");
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(toolbar =>
         {
             toolbar.OpenComponent<MudStack>(6);
             toolbar.AddComponentParameter(7, "Row", true);
-            toolbar.AddComponentParameter(8, "AlignItems", (AlignItems?)AlignItems.Center);
+            toolbar.AddComponentParameter(8, "AlignItems", AlignItems.Center);
             toolbar.AddComponentParameter(9, "Spacing", 1);
             toolbar.AddComponentParameter(10, "Class", "lotsofloot-nav");
             toolbar.AddAttribute(11, "ChildContent", (RenderFragment)BuildNavigation);
@@ -65,7 +65,7 @@ public class Appbar : ComponentBase, IDisposable
 
             toolbar.OpenComponent<MudStack>(33);
             toolbar.AddComponentParameter(34, "Row", true);
-            toolbar.AddComponentParameter(35, "AlignItems", (AlignItems?)AlignItems.Center);
+            toolbar.AddComponentParameter(35, "AlignItems", AlignItems.Center);
             toolbar.AddComponentParameter(36, "Spacing", 2);
             toolbar.AddComponentParameter(37, "Class", "lotsofloot-actions");
             toolbar.AddAttribute(38, "ChildContent", (RenderFragment)BuildActions);
@@ -105,7 +105,7 @@ public class Appbar : ComponentBase, IDisposable
                 builder.AddComponentParameter(22, "Variant", Variant.Text);
                 builder.AddComponentParameter(23, "Color", Color.Inherit);
                 builder.AddComponentParameter(24, "EndIcon", Icons.Material.Filled.KeyboardArrowDown);
-                builder.AddComponentParameter(25, "AnchorOrigin", (Origin?)Origin.BottomCenter);
+                builder.AddComponentParameter(25, "AnchorOrigin", Origin.BottomCenter);
                 builder.AddComponentParameter(26, "TransformOrigin", Origin.TopCenter);
                 // Each child becomes a menu entry; the parent item itself has no Href, only its
                 // children link somewhere.
@@ -129,8 +129,8 @@ public class Appbar : ComponentBase, IDisposable
         if (HasPendingChanges)
         {
             builder.OpenComponent<MudChip<string>>(39);
-            builder.AddComponentParameter(40, "Size", (Size?)Size.Small);
-            builder.AddComponentParameter(41, "Color", (Color?)Color.Warning);
+            builder.AddComponentParameter(40, "Size", Size.Small);
+            builder.AddComponentParameter(41, "Color", Color.Warning);
             // Clicking the count opens the drawer that lists the pending changes.
             builder.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { drawerOpen = true; }));
             builder.AddAttribute(43, "ChildContent", (RenderFragment)(content =>

@@ -21,9 +21,9 @@ public class Pools : ComponentBase, IDisposable
     /// These defaults are static, so every instance of the page shares them. They go out as
     /// DefaultValue and must never be modified in place.
     /// </summary>
-    private static readonly Dictionary<MongoId, double> DefaultRelativeProbabilityInPool = new() { { (MongoId)"57347ca924597744596b4e71", 2.0d } };
+    private static readonly Dictionary<MongoId, double> DefaultRelativeProbabilityInPool = new() { { "57347ca924597744596b4e71", 2.0d } };
 
-    private static readonly Dictionary<MongoId, double> DefaultProbabilityOfPool = new() { { (MongoId)"5c0530ee86f774697952d952", 1.0d } };
+    private static readonly Dictionary<MongoId, double> DefaultProbabilityOfPool = new() { { "5c0530ee86f774697952d952", 1.0d } };
 
     /// <summary>
     /// ToDictionary throws on a duplicate key, so adding an ID already in this list fails when the
