@@ -128,10 +128,10 @@ public partial class ConfigMongoIdDictionary : IDisposable
             return;
         }
 
-        var newKey = new MongoId(newKeyValue);
+        var newKeyId = new MongoId(newKeyValue);
 
         // Renaming onto an existing key is ignored so two rows never collapse into one.
-        if (Value.ContainsKey(newKey))
+        if (Value.ContainsKey(newKeyId))
         {
             return;
         }
@@ -140,7 +140,7 @@ public partial class ConfigMongoIdDictionary : IDisposable
         // fresh entry.
         var val = Value[oldKey];
         Value.Remove(oldKey);
-        Value[newKey] = val;
+        Value[newKeyId] = val;
 
         await NotifyChange();
     }
