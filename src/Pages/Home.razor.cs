@@ -67,8 +67,6 @@ public class Home : ComponentBase, IDisposable
                     page.AddAttribute(25, "ChildContent", (RenderFragment)(banner =>
                     {
                         banner.OpenComponent<MudIcon>(26);
-                        // Icon strings are raw SVG child markup that MudIcon places inside its svg
-                        // element, not icon names.
                         banner.AddComponentParameter(27, "Icon", Icons.Material.Filled.SystemUpdateAlt);
                         banner.AddComponentParameter(28, "Color", Color.Warning);
                         banner.AddComponentParameter(29, "Size", Size.Large);
